@@ -1,0 +1,41 @@
+using System;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Mimichat
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class OutgoingViewCell : Xamarin.Forms.ViewCell
+    {
+        private readonly FFImageLoading.Forms.CachedImage cachedImage;
+
+        public OutgoingViewCell()
+        {
+            InitializeComponent();
+            cachedImage = new FFImageLoading.Forms.CachedImage();
+        }
+
+        protected override void OnBindingContextChanged()
+        {
+            // Cleared first so a reused cell whose new context is not a Message shows no photo
+            // from its previous row.
+            cachedImage.Source = null;
+            if (!(BindingContext is Message message))
+            {
+                return;
+            }
+            cachedImage.Source = message.ObjAsv?.Profil;
+            base.OnBindingContextChanged();
+        }
+
+        void OnTapped(object sender, EventArgs e)
+        {
+            // The parameter is the profile picture from the converter binding in the XAML; it is
+            // null when that value is not a string.
+            string toto = ((TappedEventArgs)e).Parameter as string;
+            Console.WriteLine("Afficher photo !!!! " + toto );
+            PopupNavigation.Instance.PushAsync(new Views.AddPicturePage(toto),true);
+        }
+    }
+}
