@@ -1,4 +1,3 @@
-using Mimichat.ViewModels;
 using Mimichat.Views;
 using Xamarin.Forms;
 using Mimichat.Services;

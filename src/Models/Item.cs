@@ -1,0 +1,8 @@
+namespace Mimichat.Models
+{
+    public class Item
+    {
+        public string Text { get; set; }
+        public string Description { get; set; }
+    }
+}
