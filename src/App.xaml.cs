@@ -21,6 +21,8 @@ namespace Mimichat
 
             InitializeComponent();
             DependencyService.Register<MockDataStore>();
+            // Created now, so that the store hears every "AddItem" from the start.
+            DependencyService.Get<MockDataStore>();
           
             // The shell is created before the session check, so pages built by it must not assume
             // Session is already set.
