@@ -37,6 +37,15 @@ namespace Mimichat
         private const string session = "session";
         private static readonly string sessiondefault = string.Empty;
 
+        private const string chatserver = "chatserver";
+        private static readonly string chatserverdefault = "wss://chat-server.example:8443/proxy";
+
+        private const string uploadurl = "uploadurl";
+        private static readonly string uploadurldefault = "https://www.media.example/v2/upload.php";
+
+        private const string imagesurl = "imagesurl";
+        private static readonly string imagesurldefault = "http://www.media.example/v2/images/";
+
         #endregion
 
         private static ISettings AppSettings
@@ -82,6 +91,24 @@ namespace Mimichat
         {
             get => AppSettings.GetValueOrDefault(session, sessiondefault);
             set => AppSettings.AddOrUpdateValue(session, value);
+        }
+
+        public static string ChatServer
+        {
+            get => AppSettings.GetValueOrDefault(chatserver, chatserverdefault);
+            set => AppSettings.AddOrUpdateValue(chatserver, value);
+        }
+
+        public static string UploadUrl
+        {
+            get => AppSettings.GetValueOrDefault(uploadurl, uploadurldefault);
+            set => AppSettings.AddOrUpdateValue(uploadurl, value);
+        }
+
+        public static string ImagesUrl
+        {
+            get => AppSettings.GetValueOrDefault(imagesurl, imagesurldefault);
+            set => AppSettings.AddOrUpdateValue(imagesurl, value);
         }
 
         /// <summary>

@@ -79,7 +79,7 @@ namespace Mimichat.Services
 
             Task.Factory.StartNew(async () =>
             {
-                await client.ConnectAsync(new Uri("wss://chat-server.example:8443/proxy?session=" + Settings.Session), cts.Token);
+                await client.ConnectAsync(new Uri(Settings.ChatServer + "?session=" + Settings.Session), cts.Token);
                 dynamic first = new JObject();
                 first.action = "login";
                 // The server expects the nick with an "m_" prefix and the sex as "Homme" or

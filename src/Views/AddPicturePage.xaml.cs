@@ -196,7 +196,7 @@ namespace Mimichat.Views
             {
                 if (file != null)
                 {
-                    var response = await CrossFileUploader.Current.UploadFileAsync("https://www.media.example/v2/upload.php", new FilePathItem("file", file.Path), new Dictionary<string, string>(), new Dictionary<string, string>());
+                    var response = await CrossFileUploader.Current.UploadFileAsync(Settings.UploadUrl, new FilePathItem("file", file.Path), new Dictionary<string, string>(), new Dictionary<string, string>());
                     try
                     {
                         // The reply must be JSON with a "result" field equal to "ok" and a "name"
@@ -204,9 +204,9 @@ namespace Mimichat.Views
                         var result = JObject.Parse(response.Message);
                         if (result["result"].ToString() == "ok")
                         {
-                            // The stored name is appended to the image folder, so a name "a.jpg"
+                            // The stored name is appended to the images address, so a name "a.jpg"
                             // gives ".../v2/images/a.jpg".
-                            string url = "http://www.media.example/v2/images/" + result["name"].ToString();
+                            string url = Settings.ImagesUrl + result["name"].ToString();
                             // Rebinding shows the new picture at once; the shell is updated only
                             // if the main page is an AppShell.
                             this.BindingContext = url;
