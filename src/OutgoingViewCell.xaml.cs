@@ -31,9 +31,9 @@ namespace Mimichat
 
         void OnTapped(object sender, EventArgs e)
         {
-            // The parameter is the profile picture from the converter binding in the XAML; it is
-            // null when that value is not a string.
-            string toto = ((TappedEventArgs)e).Parameter as string;
+            // The parameter is the profile picture from the converter binding in the XAML, a
+            // UriImageSource; the popup is given its address, null when there is no picture.
+            string toto = (((TappedEventArgs)e).Parameter as UriImageSource)?.Uri.ToString();
             Console.WriteLine("Afficher photo !!!! " + toto );
             PopupNavigation.Instance.PushAsync(new Views.AddPicturePage(toto),true);
         }

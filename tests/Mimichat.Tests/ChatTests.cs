@@ -15,7 +15,7 @@ namespace Mimichat.Tests
     /// The chat's jobs, worked as one user would through one app on the server stand-in; a raw
     /// websocket plays each other user.
     /// </summary>
-    public class ChatTests
+    public partial class ChatTests
     {
         static readonly AppShell shell = TestPhone.Start(TestPhone.Server);
         static readonly Application app = Application.Current;
@@ -69,10 +69,10 @@ namespace Mimichat.Tests
         {
             readonly ClientWebSocket socket = new ClientWebSocket();
 
-            public Peer(string nick)
+            public Peer(string nick, string profil = "")
             {
                 socket.ConnectAsync(new Uri(Settings.ChatServer + "?session=" + nick), default).Wait();
-                Send(new JObject { ["action"] = "login", ["user"] = nick, ["age"] = "40", ["sex"] = "Homme", ["city"] = "69001", ["session"] = nick });
+                Send(new JObject { ["action"] = "login", ["user"] = nick, ["age"] = "40", ["sex"] = "Homme", ["city"] = "69001", ["session"] = nick, ["profil"] = profil });
                 Read("login");
             }
 
