@@ -18,8 +18,8 @@ namespace Mimichat.Tests
         [Fact]
         public void PictureIsTheProfilOrTheGeneratedAvatar()
         {
-            var picture = (UriImageSource)Convert(new User { Nick = "m_bob", Profil = "http://127.0.0.1/v2/images/a.jpg" }, "ProfilPicture");
-            Assert.Equal("http://127.0.0.1/v2/images/a.jpg", picture.Uri.ToString());
+            var picture = (UriImageSource)Convert(new User { Nick = "m_bob", Profil = "http://www.media.example/v2/images/a.jpg" }, "ProfilPicture");
+            Assert.Equal("http://www.media.example/v2/images/a.jpg", picture.Uri.ToString());
             Assert.True(picture.CachingEnabled);
             picture = (UriImageSource)Convert(new User { Nick = "m_bob", Profil = "" }, "ProfilPicture");
             Assert.Equal("https://api.adorable.io/avatars/115/abott@m_bob", picture.Uri.ToString());
