@@ -204,7 +204,7 @@ namespace Mimichat.Views
                         var result = JObject.Parse(response.Message);
                         if (result["result"].ToString() == "ok")
                         {
-                            // The stored name is appended to the images address, so a name "a.jpg"
+                            // The stored name is appended to the image folder, so a name "a.jpg"
                             // gives ".../v2/images/a.jpg".
                             string url = Settings.ImagesUrl + result["name"].ToString();
                             // Rebinding shows the new picture at once; the shell is updated only
