@@ -56,20 +56,15 @@ namespace Rg.Plugins.Popup.Services
 
         public Task PushAsync(PopupPage page, bool animate = true)
         {
-            lock (stack)
-                stack.Add(page);
+            stack.Add(page);
             page.SendAppearing();
             return Task.CompletedTask;
         }
 
         public Task PopAllAsync(bool animate = true)
         {
-            PopupPage[] pages;
-            lock (stack)
-            {
-                pages = stack.ToArray();
-                stack.Clear();
-            }
+            var pages = stack.ToArray();
+            stack.Clear();
             foreach (var page in pages)
                 page.SendDisappearing();
             return Task.CompletedTask;
