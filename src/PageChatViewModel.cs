@@ -39,7 +39,8 @@ namespace Mimichat
 
         public PageChatViewModel()
         {
-            MessagingCenter.Subscribe<WebsocketClient, Message>(this, "message", (sender, arg) =>
+            // The socket's thread sends these; the bound list and flags change on the main thread.
+            MessagingCenter.Subscribe<WebsocketClient, Message>(this, "message", (sender, arg) => Device.BeginInvokeOnMainThread(() =>
             {
                 // A message whose sender is not in the list yet keeps a null ObjAsv; the
                 // list_users handler fills it later.
@@ -47,10 +48,10 @@ namespace Mimichat
                 Messages.Add(arg);
                 // Keeps only the last 50 messages by dropping the oldest.
                 if (Messages.Count>50) { Messages.RemoveAt(0); }
-            });
+            }));
             // Each key of the received object is a user's unique id, matched against
             // Message.UniqIds.
-            MessagingCenter.Subscribe<WebsocketClient, JToken>(this, "list_users", (sender, arg) =>
+            MessagingCenter.Subscribe<WebsocketClient, JToken>(this, "list_users", (sender, arg) => Device.BeginInvokeOnMainThread(() =>
             {
                 foreach (KeyValuePair<string, JToken> item in (JObject)arg)
                 {
@@ -74,9 +75,9 @@ namespace Mimichat
                         }
                     }
                 }
-            });  //we get our current user_list
+            }));  //we get our current user_list
             // Two separate handlers on the same "msg.ui" message, each reacting to one value.
-            MessagingCenter.Subscribe<Application, string>(Application.Current, "msg.ui", (sender, arg) => { if (arg == "connected") { IsLoading = false; } });
+            MessagingCenter.Subscribe<Application, string>(Application.Current, "msg.ui", (sender, arg) => Device.BeginInvokeOnMainThread(() => { if (arg == "connected") { IsLoading = false; } }));
             MessagingCenter.Subscribe<Application, string>(Application.Current, "msg.ui", (sender, arg) => { if (arg == "disconnect_and_empty") { Messages.Clear(); IsLoading = true; } });
             // Messages is created after the subscriptions, so a message delivered before this line
             // would find it null.
@@ -92,10 +93,9 @@ namespace Mimichat
                     IsIncoming = false,
                     MessageDateTime = DateTime.Now,
                 };
-                ((AppShell)Application.Current.MainPage)?.SendMessage(message);
-
-                // Clears the entry after handing the message over.
-                this.OutGoingText = "";
+                // Clears the entry once the message is handed over; one not sent stays in the entry.
+                if (((AppShell)Application.Current.MainPage)?.SendMessage(message) == true)
+                    this.OutGoingText = "";
             });
 
             LocationCommand = new Command(() =>

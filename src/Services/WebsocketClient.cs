@@ -16,6 +16,7 @@ namespace Mimichat.Services
         private ClientWebSocket client = new ClientWebSocket();
         private CancellationTokenSource cts = new CancellationTokenSource();
         private string BufferRecv = "";
+        private SemaphoreSlim sending = new SemaphoreSlim(1, 1);
 
         public WebsocketClient()
         {
@@ -29,14 +30,13 @@ namespace Mimichat.Services
 
         public void Disconnect()
         {
-            if (_isConnected)
+            if (client.State != WebSocketState.None)
             {
+                // The token is cancelled before the socket is disposed and replaced, so the old
+                // loops, which hold the old source's token, end through cancellation.
+                cts.Cancel();
                 client.Dispose();
                 client = new ClientWebSocket();
-                // The token is cancelled after the socket is replaced. The old loops hold the old
-                // source's token, so they stop only through cancellation or a failed call on the
-                // disposed socket.
-                cts.Cancel();
                 _isConnected = false;
                 cts = new CancellationTokenSource();
                 BufferRecv = "";
@@ -65,21 +65,30 @@ namespace Mimichat.Services
 
         public void ConnectChat()
         {
-            // The polling loop never ends by itself. The token passed to StartNew is only checked
-            // before the task starts, so Disconnect does not stop a loop that is already running.
+            // The polling loop runs until Disconnect cancels this connection's token.
+            var token = cts.Token;
             Task.Factory.StartNew(() =>
             {
-                while (true)
+                while (!token.IsCancellationRequested)
                 {
                     SearchUser();
                     // The online count and list are refreshed every 25 seconds.
                     Thread.Sleep(25000);
                 }
-            }, cts.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
+            }, token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
 
             Task.Factory.StartNew(async () =>
             {
-                await client.ConnectAsync(new Uri(Settings.ChatServer + "?session=" + Settings.Session), cts.Token);
+                try
+                {
+                    await client.ConnectAsync(new Uri(Settings.ChatServer + "?session=" + Settings.Session), cts.Token);
+                }
+                catch (WebSocketException)
+                {
+                    // No connection: back to the login page, which resets the socket for another try.
+                    Xamarin.Forms.Device.BeginInvokeOnMainThread(() => Xamarin.Forms.Shell.Current.GoToAsync("//login"));
+                    return;
+                }
                 dynamic first = new JObject();
                 first.action = "login";
                 // The server expects the nick with an "m_" prefix and the sex as "Homme" or
@@ -98,18 +107,32 @@ namespace Mimichat.Services
                 // The login is sent before any read begins. Its reply sets _isConnected, which
                 // gates every other send.
                 SendMessageAsync(first.ToString());
-                while (true)
+                try
                 {
-                    Console.WriteLine("Start Read ... ");
-                    await ReadMessage();
-                    Console.WriteLine("End Read ... ");
+                    while (client.State == WebSocketState.Open)
+                    {
+                        Console.WriteLine("Start Read ... ");
+                        await ReadMessage();
+                        Console.WriteLine("End Read ... ");
+                    }
                 }
+                catch (WebSocketException)
+                {
+                }
+                // The server closed or dropped the connection: back to the login page, which
+                // disconnects. A logout cancels the token and ends the reads itself.
+                if (!token.IsCancellationRequested)
+                    Xamarin.Forms.Device.BeginInvokeOnMainThread(() => Xamarin.Forms.Shell.Current.GoToAsync("//login"));
 
-            }, cts.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
+            }, token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
         }
 
         public bool UpdatePhoto(string uri)
         {
+            // The new photo is saved locally before the server confirms it, and logged out it is
+            // sent at the next login. SearchUser then fetches the list so App.me picks up the new
+            // profile.
+            Settings.Profil = uri;
             if (_isConnected)
             {
              
@@ -117,9 +140,6 @@ namespace Mimichat.Services
                 m.action = "upload";
                 m.session = Settings.Session;
                 m.profil = uri;
-                // The new photo is saved locally before the server confirms it. SearchUser then
-                // fetches the list so App.me picks up the new profile.
-                Settings.Profil = uri;
                 string req = m.ToString();
 
                 SendMessageAsync(req);
@@ -151,6 +171,7 @@ namespace Mimichat.Services
         private async Task ReadMessage()
         {
             var message = new ArraySegment<byte>(new byte[4096]);
+            var decoder = Encoding.UTF8.GetDecoder();
             WebSocketReceiveResult result;
             do
             {
@@ -162,7 +183,9 @@ namespace Mimichat.Services
                 // the rest still holds bytes from earlier reads. Skip(message.Offset) is zero here
                 // because the segment wraps a fresh array at offset 0.
                 var messageBytes = message.Skip(message.Offset).Take(result.Count).ToArray();
-                string tmpString = Encoding.UTF8.GetString(messageBytes);
+                // The decoder keeps a character cut at the end of a frame for the next frame.
+                var chars = new char[messageBytes.Length];
+                string tmpString = new string(chars, 0, decoder.GetChars(messageBytes, 0, messageBytes.Length, chars, 0));
                 // A JSON message can span several frames, so fragments pile up in BufferRecv until
                 // the text parses. A failed parse leaves the buffer as is, and the next frame is
                 // appended to it.
@@ -172,6 +195,8 @@ namespace Mimichat.Services
                 try
                 {
                     dynamic c = JObject.Parse(BufferRecv);
+                    // Parsed text leaves the buffer, even if a handler below throws.
+                    BufferRecv = "";
                     Console.WriteLine("=========> Received NEW ACTION : {0}", c["action"]);
 
                     // The first successful login reply sets the connected flag and asks for the
@@ -243,11 +268,6 @@ namespace Mimichat.Services
                         }
                         Xamarin.Forms.MessagingCenter.Send<WebsocketClient, Message>(this, c["action"].ToString(), o);
                     }
-
-                    // The buffer is cleared only after a parse and dispatch that throw nothing. If
-                    // a handler throws on a parsed message, that text stays in the buffer and is
-                    // prepended to the next frame.
-                    BufferRecv = "";
                 }
                 catch (Exception ex)
                 {
@@ -258,14 +278,26 @@ namespace Mimichat.Services
         }
 
         /// <summary>
-        /// This is async void, so callers cannot await it and send failures cannot be caught by the
-        /// caller. Several calls in a row may overlap on the same socket.
+        /// This is async void, so callers cannot await it. A socket takes one send at a time, so
+        /// sends wait for each other; a send on a connection the server dropped is lost, as the
+        /// read loop ends on the same drop.
         /// </summary>
         private async void SendMessageAsync(string message)
         {
             var encoded = Encoding.UTF8.GetBytes(message);
             var buffer = new ArraySegment<Byte>(encoded);
-            await client.SendAsync(buffer, WebSocketMessageType.Text, true, cts.Token);
+            await sending.WaitAsync();
+            try
+            {
+                await client.SendAsync(buffer, WebSocketMessageType.Text, true, cts.Token);
+            }
+            catch (WebSocketException)
+            {
+            }
+            finally
+            {
+                sending.Release();
+            }
         }
 
     }

@@ -25,15 +25,15 @@ namespace Mimichat.Views
         public AddPicturePage()
         {
             InitializeComponent();
-            // The null and empty checks on Profil fall through to the generated avatar, but App.me
-            // itself is dereferenced there, so a null App.me throws.
+            // The null and empty checks on Profil fall through to the generated avatar, which has no
+            // nick while no profile is loaded.
             if (App.me != null && App.me.Profil != "" && App.me.Profil != null)
             {
                 BindingContext = App.me.Profil;
             }
             else
             {
-                BindingContext = "https://api.adorable.io/avatars/115/abott@" + App.me.Nick;
+                BindingContext = "https://api.adorable.io/avatars/115/abott@" + App.me?.Nick;
             }
         }
 

@@ -38,16 +38,19 @@ namespace Mimichat.Views
 
         public void RequestFocus() 
         {
-            // Each call adds another Focused handler, so handlers accumulate across replies and
-            // all run on every later focus.
-            SendEntry.Focused += (sender, args) => { 
-                var text = SendEntry.Text;
-                SendEntry.Text = "";
-                // Clearing and restoring the text after focus moves the caret to the end of the
-                // prefilled reply; setting the caret directly fails before a layout pass.
-                SendEntry.Text = text; // please (Cannot set caret index before layout cycle.)
-            };
+            // The Focused handler is added once, however many replies are started.
+            SendEntry.Focused -= MoveCaretToEnd;
+            SendEntry.Focused += MoveCaretToEnd;
             SendEntry.Focus();
+        }
+
+        void MoveCaretToEnd(object sender, FocusEventArgs args)
+        {
+            var text = SendEntry.Text;
+            SendEntry.Text = "";
+            // Clearing and restoring the text after focus moves the caret to the end of the
+            // prefilled reply; setting the caret directly fails before a layout pass.
+            SendEntry.Text = text; // please (Cannot set caret index before layout cycle.)
         }
 
         void MyListView_OnItemSelected(object sender, SelectedItemChangedEventArgs e)

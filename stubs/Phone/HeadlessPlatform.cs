@@ -1,8 +1,8 @@
 // Stand-in for the phone's Xamarin.Forms platform (Android, iOS or GTK, none served here): a
 // headless one. It gives Xamarin.Forms its platform services (Android as the runtime platform,
-// main-thread work run at once, real timers, fixed named sizes) and, in place of a renderer,
-// creates the page of the Shell's current item when that item changes, which the real
-// Xamarin.Forms then sends its Appearing. Nothing is drawn.
+// main-thread work run at once under one lock, real timers, fixed named sizes) and, in place of
+// a renderer, creates the page of the Shell's current item when that item changes, which the
+// real Xamarin.Forms then sends its Appearing. Nothing is drawn.
 using System;
 using System.IO;
 using System.IO.IsolatedStorage;
@@ -19,6 +19,9 @@ namespace Phone
 {
     public static class HeadlessPlatform
     {
+        /// <summary>The main thread: what runs on it holds this lock, so it runs one piece at a time.</summary>
+        public static readonly object MainThread = new object();
+
         /// <summary>What the phone's platform does before the app is created.</summary>
         public static void Init()
         {
@@ -30,15 +33,18 @@ namespace Phone
         /// <summary>What the phone does when it launches the app: start it and show its main page.</summary>
         public static void Launch(Application app)
         {
-            app.SendStart();
-            if (app.MainPage is Shell shell)
+            lock (MainThread)
             {
-                shell.PropertyChanged += (sender, e) =>
+                app.SendStart();
+                if (app.MainPage is Shell shell)
                 {
-                    if (e.PropertyName == nameof(Shell.CurrentItem))
-                        Show(shell);
-                };
-                Show(shell);
+                    shell.PropertyChanged += (sender, e) =>
+                    {
+                        if (e.PropertyName == nameof(Shell.CurrentItem))
+                            Show(shell);
+                    };
+                    Show(shell);
+                }
             }
         }
 
@@ -90,11 +96,15 @@ namespace Phone
         {
             static readonly HttpClient http = new HttpClient();
 
-            public bool IsInvokeRequired => false;
+            public bool IsInvokeRequired => !Monitor.IsEntered(MainThread);
             public OSAppTheme RequestedTheme => OSAppTheme.Light;
             public string RuntimePlatform => Device.Android;
 
-            public void BeginInvokeOnMainThread(Action action) => action();
+            public void BeginInvokeOnMainThread(Action action)
+            {
+                lock (MainThread)
+                    action();
+            }
             public Ticker CreateTicker() => new TimerTicker();
             public Assembly[] GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies();
             public string GetHash(string input) => GetMD5Hash(input);

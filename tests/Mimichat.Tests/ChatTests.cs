@@ -3,9 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.WebSockets;
 using System.Text;
+using Microsoft.AspNetCore.Builder;
 using Mimichat.Services;
 using Mimichat.Views;
 using Newtonsoft.Json.Linq;
+using Phone;
 using Xamarin.Forms;
 using Xunit;
 
@@ -20,6 +22,7 @@ namespace Mimichat.Tests
         static readonly AppShell shell = TestPhone.Start(TestPhone.Server);
         static readonly Application app = Application.Current;
         static readonly List<Message> handled = new List<Message>();
+        static bool addedOnMainThread = true;
 
         static ChatTests()
         {
@@ -29,7 +32,10 @@ namespace Mimichat.Tests
             ViewModel.Messages.CollectionChanged += (sender, e) =>
             {
                 lock (handled)
+                {
                     handled.AddRange(e.NewItems?.Cast<Message>() ?? Enumerable.Empty<Message>());
+                    addedOnMainThread &= e.NewItems == null || !Device.IsInvokeRequired;
+                }
             };
         }
 
@@ -39,18 +45,44 @@ namespace Mimichat.Tests
         static PageChatViewModel ViewModel => (PageChatViewModel)Chat.BindingContext;
         static Entry SendEntry => Chat.FindByName<Entry>("SendEntry");
 
-        /// <summary>Logs out first when logged in, then logs in from the login page shown.</summary>
+        static void LogOut() => ((IShellController)shell).OnFlyoutItemSelected(shell.Items.Last());
+
+        /// <summary>Logs out first when not on a login page, then logs in from the login page shown.</summary>
         static void LogIn()
         {
-            if (shell.IsConnected())
-                ((IShellController)shell).OnFlyoutItemSelected(shell.Items.Last());
+            if (!(shell.CurrentPage is LoginPage))
+                LogOut();
+            SubmitLogIn();
+            TestPhone.Until(() => !ViewModel.IsLoading && App.me != null);
+        }
+
+        static void SubmitLogIn()
+        {
             var login = (LoginPage)shell.CurrentPage;
             login.FindByName<Entry>("Pseudo").Text = "alice";
             login.FindByName<Entry>("Age").Text = "25";
             login.FindByName<Picker>("Sexe").SelectedIndex = 1;
             login.FindByName<Entry>("Ville").Text = "75001";
-            ((StackLayout)login.Content).Children.OfType<Button>().Single().SendClicked();
-            TestPhone.Until(() => !ViewModel.IsLoading && App.me != null);
+            // A tap runs on the main thread, so what the connection brings waits for its end.
+            lock (HeadlessPlatform.MainThread)
+                ((StackLayout)login.Content).Children.OfType<Button>().Single().SendClicked();
+        }
+
+        /// <summary>A chat server that reads the login, sends these replies and closes the connection.</summary>
+        static string ClosingServer(params JObject[] replies)
+        {
+            var server = WebApplication.Create(new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
+            server.UseWebSockets();
+            server.Map("/proxy", async context =>
+            {
+                var socket = await context.WebSockets.AcceptWebSocketAsync();
+                await socket.ReceiveAsync(new byte[4096], default);
+                foreach (var reply in replies)
+                    await socket.SendAsync(Encoding.UTF8.GetBytes(reply.ToString()), WebSocketMessageType.Text, true, default);
+                await socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, null, default);
+            });
+            server.StartAsync().Wait();
+            return "ws://" + new Uri(server.Urls.First()).Authority + "/proxy";
         }
 
         static Message Received(string text)
@@ -154,6 +186,7 @@ namespace Mimichat.Tests
                 var labels = ((StackLayout)((Grid)cell.View).Children.Last()).Children.Cast<Label>().ToArray();
                 Assert.Equal(new[] { "m_bob", "( ", "40", " ans - ", "69001", " ) " }, labels.Select(l => l.Text));
                 Assert.Equal(Color.Blue, labels[0].TextColor);
+                Assert.True(addedOnMainThread);
             }
         }
 
@@ -219,6 +252,46 @@ namespace Mimichat.Tests
                 LogIn();
                 Assert.NotEqual(id, App.myid);
             }
+        }
+
+        [Fact]
+        public void AFailedConnectionLeadsBackToLogInAndAllowsTryingAgain()
+        {
+            LogOut();
+            var chatServer = Settings.ChatServer;
+            Settings.ChatServer = "ws://" + TestPhone.Server + "/nowhere";
+            try
+            {
+                SubmitLogIn();
+                TestPhone.Until(() => shell.CurrentItem == shell.Items[0]);
+            }
+            finally
+            {
+                Settings.ChatServer = chatServer;
+            }
+            LogIn();
+        }
+
+        [Fact]
+        public void AListWithoutMeStopsNoMessageAndAClosedConnectionLeadsBackToLogIn()
+        {
+            LogOut();
+            var chatServer = Settings.ChatServer;
+            Settings.ChatServer = ClosingServer(
+                new JObject { ["action"] = "login", ["result"] = "ok", ["mynick"] = "m_alice", ["uniqid"] = "a1" },
+                new JObject { ["action"] = "list_users", ["result"] = new JObject() },
+                new JObject { ["action"] = "message", ["from"] = "m_bob", ["to"] = "#general", ["message"] = "toujours là", ["uniqids"] = "b2", ["me"] = false });
+            try
+            {
+                SubmitLogIn();
+                Received("toujours là");
+                TestPhone.Until(() => shell.CurrentItem == shell.Items[0] && !shell.IsConnected());
+            }
+            finally
+            {
+                Settings.ChatServer = chatServer;
+            }
+            LogIn();
         }
     }
 }

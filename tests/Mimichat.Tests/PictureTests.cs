@@ -71,6 +71,17 @@ namespace Mimichat.Tests
         }
 
         [Fact]
+        public void MyPhotoChosenBeforeLogInIsKept()
+        {
+            LogOut();
+            // A new launch, whose photo page is built with no profile loaded.
+            var launched = TestPhone.Start(TestPhone.Server);
+            ((IShellController)launched).OnFlyoutItemSelected(launched.Items[2]);
+            var url = Upload((AddPicturePage)launched.CurrentPage, "Envoyer ma photo via ma galerie", Picture("pick"));
+            TestPhone.Until(() => Settings.Profil == url);
+        }
+
+        [Fact]
         public void NoFileOrABadReplyChangesNothing()
         {
             LogIn();
