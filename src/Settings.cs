@@ -82,8 +82,7 @@ namespace Mimichat
         }
         public static string Profil
         {
-            // Falls back to the ville default; both defaults are empty strings.
-            get => AppSettings.GetValueOrDefault(profil, villedefault);
+            get => AppSettings.GetValueOrDefault(profil, profildefault);
             set => AppSettings.AddOrUpdateValue(profil, value);
         }
 
