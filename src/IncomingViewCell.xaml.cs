@@ -31,8 +31,8 @@ namespace Mimichat
         {
             // The tap parameter comes from the converter's ProfilPicture result; anything but a
             // UriImageSource reaches the popup as null.
-            var Image = (e as TappedEventArgs).Parameter as UriImageSource;
-            PopupNavigation.Instance.PushAsync(new ViewImage(Image));
+            var image = (e as TappedEventArgs).Parameter as UriImageSource;
+            PopupNavigation.Instance.PushAsync(new ViewImage(image));
         }
     }
 }

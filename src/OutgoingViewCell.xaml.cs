@@ -33,9 +33,9 @@ namespace Mimichat
         {
             // The parameter is the profile picture from the converter binding in the XAML, a
             // UriImageSource; the popup is given its address, null when there is no picture.
-            string toto = (((TappedEventArgs)e).Parameter as UriImageSource)?.Uri.ToString();
-            Console.WriteLine("Afficher photo !!!! " + toto );
-            PopupNavigation.Instance.PushAsync(new Views.AddPicturePage(toto),true);
+            string uri = (((TappedEventArgs)e).Parameter as UriImageSource)?.Uri.ToString();
+            Console.WriteLine("Afficher photo !!!! " + uri );
+            PopupNavigation.Instance.PushAsync(new Views.AddPicturePage(uri),true);
         }
     }
 }
