@@ -53,7 +53,7 @@ namespace Mimichat.Views
             SendEntry.Text = text; // please (Cannot set caret index before layout cycle.)
         }
 
-        void MyListView_OnItemSelected(object sender, SelectedItemChangedEventArgs e)
+        void MessagesListView_OnItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
             try
             {
@@ -72,7 +72,7 @@ namespace Mimichat.Views
             MessagesListView.SelectedItem = null;
         }
 
-        void MyListView_OnItemTapped(object sender, ItemTappedEventArgs e)
+        void MessagesListView_OnItemTapped(object sender, ItemTappedEventArgs e)
         {
             MessagesListView.SelectedItem = null;
         }
@@ -91,12 +91,12 @@ namespace Mimichat.Views
                 // up that long.
                 cts.CancelAfter(2500);
 
-                await AccessTheWebAsync(cts.Token);
+                await ScrollToLastMessageAsync(cts.Token);
             }
 
         }
 
-        async Task<bool> AccessTheWebAsync(CancellationToken ct)
+        async Task<bool> ScrollToLastMessageAsync(CancellationToken ct)
         {
             Console.WriteLine("Scroll ASKED !");
             await Task.Delay(500);
