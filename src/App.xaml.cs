@@ -34,7 +34,7 @@ namespace Mimichat
             {
                
                 Settings.Session = DeviceInfo.Current.GenerateAppId();
-            };
+            }
         }
         protected override void OnStart()
         {

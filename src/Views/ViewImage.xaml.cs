@@ -24,8 +24,8 @@ namespace Mimichat.Views
                 Uri = new Uri(uri),
                 CachingEnabled = true,
                 CacheValidity = new TimeSpan(1, 0, 0)
-            }
-;        }
+            };
+        }
 
         public ViewImage(UriImageSource uri)
         {
