@@ -244,7 +244,7 @@ namespace Mimichat.Services
                     // message 
                     if (c["action"].ToString() == "message")
                     {
-                        Message o = new Message();
+                        Message o;
                         // The server marks the user's own echoed messages with "me" set to True.
                         // These are shown as outgoing and keep the recipient nick.
                         if (c["me"].ToString() == "True")
