@@ -44,7 +44,7 @@ namespace Mimichat.Views
             Ville.Unfocus();
             // Then save and connect
             Settings.Pseudo = Pseudo.Text.ToString();
-            // An empty field here throws before anything is saved.
+            // A null Text throws here; an empty one is saved as it is.
             Settings.Age = Age.Text.ToString();
             // -1 when no sex was picked; 0 and 1 follow the picker's item order.
             Settings.Sexe = Sexe.SelectedIndex;
